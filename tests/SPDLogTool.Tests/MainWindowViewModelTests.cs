@@ -14,7 +14,7 @@ namespace SPDLogTool.Tests
 {
     /// <summary>
     /// Runs the view model as the window does, against the stand-ins of stubs/: a printer file in
-    /// PRINTERS_DIR, and the logman stand-in, whose running sessions are files in SessionFolder.
+    /// PRINTERS_DIR, and the logman stand-in, which records the running session in SessionRecord.
     /// </summary>
     public class MainWindowViewModelTests : IDisposable
     {
