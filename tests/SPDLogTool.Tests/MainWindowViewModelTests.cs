@@ -123,13 +123,13 @@ namespace SPDLogTool.Tests
 
             Assert.Equal(new[] { "LogPath=" + mLogFolder, "LogFlag=59" }, File.ReadAllLines(PrinterFile));
             string template = Path.Combine(Path.GetDirectoryName(typeof(MainWindowViewModel).Assembly.Location), "guidlist.ctl");
-            string[] providers = File.ReadAllLines(template).Where(line => line != "").ToArray();
+            string[] providersWithMask = File.ReadAllLines(template).Where(line => line != "").Select(line => line + " 0x3B").ToArray();
             string ctl = Directory.GetFiles(mLogFolder, "guidlist_*").Single();
-            Assert.Equal(providers.Select(line => line + " 0x3B"), File.ReadAllLines(ctl).Where(line => line != ""));
+            Assert.Equal(providersWithMask, File.ReadAllLines(ctl).Where(line => line != ""));
 
             string output = Path.Combine(mLogFolder, "sybeno.etl");
             Assert.Equal(output, File.ReadAllText(SessionRecord).Trim());
-            Assert.Equal(providers.Select(line => line + " 0x3B"), File.ReadAllLines(output));
+            Assert.Equal(providersWithMask, File.ReadAllLines(output));
             Assert.Equal("Running.", viewModel.StatusContent);
             Assert.False(viewModel.IsEnabled_StartButton);
             Assert.True(viewModel.IsEnabled_EndButton);
