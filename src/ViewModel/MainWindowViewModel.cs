@@ -229,6 +229,8 @@ namespace SPDLogTool.ViewModel
                 // does not complete until the child closes its standard output.
                 proc.WaitForExit( timeout  );   // [ms]
                 strRes = proc.StandardOutput.ReadToEndAsync().Result;
+                // The output can close just before the exit is signalled, and ExitCode throws until then.
+                proc.WaitForExit();
                 iRtn = proc.ExitCode;
             }
             catch( Exception e )
@@ -847,8 +849,8 @@ namespace SPDLogTool.ViewModel
                 // handler re-enable the controls.
                 StatusContent = StatusString.STANDBY;
             }
-            // File existence checking
-            else if (!Directory.Exists(mUiLogOuputPath))
+            // File existence checking; the %SPDAPPDATA% placeholder is expanded only in StartLog.
+            else if (mUiLogOuputPath != "%SPDAPPDATA%" && !Directory.Exists(mUiLogOuputPath))
             {
                 System.Windows.Forms.MessageBox.Show("Log Output Path is not found.\r\nPlease confirm the Log Output Path.", "SPDLogTool",
                                                      System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);

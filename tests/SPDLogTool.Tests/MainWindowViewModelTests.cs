@@ -135,6 +135,17 @@ namespace SPDLogTool.Tests
             Assert.True(viewModel.IsEnabled_EndButton);
             Assert.Contains("StatusContent", raised);
             Assert.Contains("IsEnabled_StartButton", raised);
+
+            // A stored %SPDAPPDATA% stands for <USERPROFILE>\AppData\LocalLow\<printer name>.
+            viewModel.LogEndButtonCommand.Execute(null);
+            Environment.SetEnvironmentVariable("USERPROFILE", mLogFolder);
+            string appData = Directory.CreateDirectory(Path.Combine(mLogFolder, "AppData", "LocalLow", PrinterName)).FullName;
+            WritePrinter("LogPath=%SPDAPPDATA%", "LogFlag=0");
+            var fromPlaceholder = new MainWindowViewModel();
+            fromPlaceholder.Init(PrinterName);
+            Assert.Equal(0, AnswerBoxes(() => fromPlaceholder.LogStartButtonCommand.Execute(null)));
+            Assert.Equal(Path.Combine(appData, "sybeno.etl"), File.ReadAllText(SessionRecord).Trim());
+            Assert.Equal(new[] { "LogPath=%SPDAPPDATA%", "LogFlag=63" }, File.ReadAllLines(PrinterFile));
         }
 
         [Fact]
