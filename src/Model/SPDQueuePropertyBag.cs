@@ -14,7 +14,7 @@ namespace SPDLogTool.Model
         const string cmd_Get = "Get-PrinterProperty";
         const string cmd_Set = "Set-PrinterProperty";
         #endregion
-        static public bool GetQuepropetyBag(string printerName,string propertyName,ref object retValue)
+        static public bool GetQueuePropertyBag(string printerName,string propertyName,ref object retValue)
         {
             try
             {
@@ -24,11 +24,11 @@ namespace SPDLogTool.Model
                     invoker.AddCommand(cmd_Get)
                            .AddParameter("PrinterName", printerName)
                            .AddParameter("PropertyName", propertyName);
-                    foreach (PSObject mptr in invoker.Invoke())
+                    foreach (PSObject result in invoker.Invoke())
                     {
                         // Only the first result's Value is taken. With no results, retValue is
                         // left unchanged and true is still returned.
-                        retValue = (object)mptr.Properties["Value"].Value;
+                        retValue = result.Properties["Value"].Value;
                         break;  // Because it is set with one variable.
                     }
                 }
@@ -40,7 +40,7 @@ namespace SPDLogTool.Model
             return true;
         }
         
-        static public bool SetQuepropetyBag(string printerName, string propertyName, string setValue)
+        static public bool SetQueuePropertyBag(string printerName, string propertyName, string setValue)
         {
             try
             {

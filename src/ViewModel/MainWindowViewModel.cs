@@ -120,7 +120,7 @@ namespace SPDLogTool.ViewModel
                 try
                 {
                     object objLogPath = new object();
-                    SPDQueuePropertyBag.GetQuepropetyBag(mPrinterName, "LogPath", ref objLogPath);
+                    SPDQueuePropertyBag.GetQueuePropertyBag(mPrinterName, "LogPath", ref objLogPath);
                     logPath = (string)objLogPath;
                 }
                 catch
@@ -173,7 +173,7 @@ namespace SPDLogTool.ViewModel
                     if( mIsExistPrinterName )
                     {
                         // Setting LogFlag to 0
-                        SPDQueuePropertyBag.SetQuepropetyBag( mPrinterName, "LogFlag", "0" );
+                        SPDQueuePropertyBag.SetQueuePropertyBag( mPrinterName, "LogFlag", "0" );
                     }
                     return true;
                 }
@@ -189,7 +189,7 @@ namespace SPDLogTool.ViewModel
                 if( mIsExistPrinterName )
                 {
                     // Setting LogFlag to 0
-                    SPDQueuePropertyBag.SetQuepropetyBag( mPrinterName, "LogFlag", "0" );
+                    SPDQueuePropertyBag.SetQueuePropertyBag( mPrinterName, "LogFlag", "0" );
                 }
             }
 
@@ -271,9 +271,9 @@ namespace SPDLogTool.ViewModel
             try
             {
                 object objLogFlag = new object();
-                SPDQueuePropertyBag.GetQuepropetyBag(mPrinterName, "LogFlag", ref objLogFlag);
+                SPDQueuePropertyBag.GetQueuePropertyBag(mPrinterName, "LogFlag", ref objLogFlag);
                 logFlag = (string)objLogFlag;
-                if (!SPDQueuePropertyBag.SetQuepropetyBag(mPrinterName, "LogFlag", logFlag))
+                if (!SPDQueuePropertyBag.SetQueuePropertyBag(mPrinterName, "LogFlag", logFlag))
                 {
                     return 1;
                 }
@@ -304,7 +304,7 @@ namespace SPDLogTool.ViewModel
             try
             {
                 // Log path
-                if (!SPDQueuePropertyBag.SetQuepropetyBag(mPrinterName, "LogPath", logPath))
+                if (!SPDQueuePropertyBag.SetQueuePropertyBag(mPrinterName, "LogPath", logPath))
                 {
                     return 1;
                 }
@@ -320,7 +320,7 @@ namespace SPDLogTool.ViewModel
                 zLogFlag = (mbIsLogInfo)    ? (zLogFlag | LogLevelFlag.INFO)    : (zLogFlag & ~(LogLevelFlag.INFO));
                 zLogFlag = (mbIsLogTrace)   ? (zLogFlag | LogLevelFlag.TRACE)   : (zLogFlag & ~(LogLevelFlag.TRACE));
                 zLogFlag = (mbIsLogDebug)   ? (zLogFlag | LogLevelFlag.DEBUG)   : (zLogFlag & ~(LogLevelFlag.DEBUG));
-                if( !SPDQueuePropertyBag.SetQuepropetyBag(mPrinterName, "LogFlag", zLogFlag.ToString() ) )
+                if( !SPDQueuePropertyBag.SetQueuePropertyBag(mPrinterName, "LogFlag", zLogFlag.ToString() ) )
                 {
                     return 1;
                 }

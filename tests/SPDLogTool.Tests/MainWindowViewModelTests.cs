@@ -205,17 +205,17 @@ namespace SPDLogTool.Tests
         public void PrinterProperties_ReadAndWriteTheStoreAndReportAFailingOne()
         {
             object value = "unchanged";
-            Assert.True(SPDQueuePropertyBag.SetQuepropetyBag(PrinterName, "LogFlag", "7"));
-            Assert.True(SPDQueuePropertyBag.GetQuepropetyBag(PrinterName, "LogFlag", ref value));
+            Assert.True(SPDQueuePropertyBag.SetQueuePropertyBag(PrinterName, "LogFlag", "7"));
+            Assert.True(SPDQueuePropertyBag.GetQueuePropertyBag(PrinterName, "LogFlag", ref value));
             Assert.Equal("7", value);
 
             value = "unchanged";
-            Assert.True(SPDQueuePropertyBag.GetQuepropetyBag(PrinterName, "Missing", ref value));
+            Assert.True(SPDQueuePropertyBag.GetQueuePropertyBag(PrinterName, "Missing", ref value));
             Assert.Equal("unchanged", value);
 
             Environment.SetEnvironmentVariable("PRINTERS_DIR", null);
-            Assert.False(SPDQueuePropertyBag.GetQuepropetyBag(PrinterName, "LogFlag", ref value));
-            Assert.False(SPDQueuePropertyBag.SetQuepropetyBag(PrinterName, "LogFlag", "0"));
+            Assert.False(SPDQueuePropertyBag.GetQueuePropertyBag(PrinterName, "LogFlag", ref value));
+            Assert.False(SPDQueuePropertyBag.SetQueuePropertyBag(PrinterName, "LogFlag", "0"));
         }
 
         [Fact]
