@@ -38,8 +38,8 @@ namespace SPDLogTool.ViewModel
             public const string SUCCESS     = "Success.";
         };
 
-        private     string  mUiLogOuputPath     = "";
-        private     string  mUiLogOuputFileName = "";
+        private     string  mUiLogOutputPath    = "";
+        private     string  mUiLogOutputFileName = "";
         private        bool mbIsLogFatal;
         private        bool mbIsLogError;
         private        bool mbIsLogWarning;
@@ -99,13 +99,13 @@ namespace SPDLogTool.ViewModel
                 mIsExistPrinterName = false;
             }
 
-            // Set statuc bar text to Standby
+            // Set status bar text to Standby
             this.StatusContent = StatusString.STANDBY;
 
             // create commands
             this.LogOutputPathBrowseButtonCommand   = new DelegateCommand(this.OnLogOutputPathBrowseButton);
-            this.LogStartButtonCommand              = new DelegateCommand(this.OnLogStartButtonButton);
-            this.LogEndButtonCommand                = new DelegateCommand(this.OnLogEndButtonButton);
+            this.LogStartButtonCommand              = new DelegateCommand(this.OnLogStartButton);
+            this.LogEndButtonCommand                = new DelegateCommand(this.OnLogEndButton);
 
             // Get log.etl output path
             string logPath = "";
@@ -127,7 +127,7 @@ namespace SPDLogTool.ViewModel
                 {
                 }
             }
-            mUiLogOuputPath = logPath;
+            mUiLogOutputPath = logPath;
 
             // Set output level flag
             int logFlag = LogLevelFlag.ERROR | LogLevelFlag.WARNING | LogLevelFlag.INFO | LogLevelFlag.TRACE | LogLevelFlag.DEBUG | LogLevelFlag.FATAL;
@@ -135,7 +135,7 @@ namespace SPDLogTool.ViewModel
             // All six bits set (0x3F), so every checkbox starts checked; the LogFlag currently
             // stored on the printer is not read here.
             mLogFlag            = logFlag;
-            mUiLogOuputFileName = "sybeno.etl";
+            mUiLogOutputFileName = "sybeno.etl";
             mbIsLogFatal        = ( (logFlag & LogLevelFlag.FATAL   ) > 0 ) ? true : false;
             mbIsLogError        = ( (logFlag & LogLevelFlag.ERROR   ) > 0 ) ? true : false;
             mbIsLogWarning      = ( (logFlag & LogLevelFlag.WARNING ) > 0 ) ? true : false;
@@ -251,7 +251,7 @@ namespace SPDLogTool.ViewModel
         }
 
         /// <summary>
-        /// Set log infomation.
+        /// Set log information.
         /// </summary>
         /// <returns>If 0, the setting succeeded.</returns>
         public int SetLogInfo()
@@ -285,7 +285,7 @@ namespace SPDLogTool.ViewModel
 
 
             // Log output path set
-            string logPath = mUiLogOuputPath;
+            string logPath = mUiLogOutputPath;
             // Trailing separators are trimmed, e.g. "D:\Logs\\" becomes "D:\Logs", because
             // StartLog joins file names to the folder with a single backslash.
             if (logPath != "")
@@ -310,22 +310,22 @@ namespace SPDLogTool.ViewModel
                 }
 
                 // Log Level                
-                int zLogFlag = mLogFlag;
+                int newLogFlag = mLogFlag;
                 // Each checkbox sets or clears only its own bit, and any other bits in mLogFlag
                 // carry over. For example, all set except Debug gives 0x3F & ~0x04 = 0x3B, stored
                 // as "59".
-                zLogFlag = (mbIsLogFatal)   ? (zLogFlag | LogLevelFlag.FATAL)   : (zLogFlag & ~(LogLevelFlag.FATAL));
-                zLogFlag = (mbIsLogError)   ? (zLogFlag | LogLevelFlag.ERROR)   : (zLogFlag & ~(LogLevelFlag.ERROR));
-                zLogFlag = (mbIsLogWarning) ? (zLogFlag | LogLevelFlag.WARNING) : (zLogFlag & ~(LogLevelFlag.WARNING));
-                zLogFlag = (mbIsLogInfo)    ? (zLogFlag | LogLevelFlag.INFO)    : (zLogFlag & ~(LogLevelFlag.INFO));
-                zLogFlag = (mbIsLogTrace)   ? (zLogFlag | LogLevelFlag.TRACE)   : (zLogFlag & ~(LogLevelFlag.TRACE));
-                zLogFlag = (mbIsLogDebug)   ? (zLogFlag | LogLevelFlag.DEBUG)   : (zLogFlag & ~(LogLevelFlag.DEBUG));
-                if( !SPDQueuePropertyBag.SetQueuePropertyBag(mPrinterName, "LogFlag", zLogFlag.ToString() ) )
+                newLogFlag = (mbIsLogFatal)   ? (newLogFlag | LogLevelFlag.FATAL)   : (newLogFlag & ~(LogLevelFlag.FATAL));
+                newLogFlag = (mbIsLogError)   ? (newLogFlag | LogLevelFlag.ERROR)   : (newLogFlag & ~(LogLevelFlag.ERROR));
+                newLogFlag = (mbIsLogWarning) ? (newLogFlag | LogLevelFlag.WARNING) : (newLogFlag & ~(LogLevelFlag.WARNING));
+                newLogFlag = (mbIsLogInfo)    ? (newLogFlag | LogLevelFlag.INFO)    : (newLogFlag & ~(LogLevelFlag.INFO));
+                newLogFlag = (mbIsLogTrace)   ? (newLogFlag | LogLevelFlag.TRACE)   : (newLogFlag & ~(LogLevelFlag.TRACE));
+                newLogFlag = (mbIsLogDebug)   ? (newLogFlag | LogLevelFlag.DEBUG)   : (newLogFlag & ~(LogLevelFlag.DEBUG));
+                if( !SPDQueuePropertyBag.SetQueuePropertyBag(mPrinterName, "LogFlag", newLogFlag.ToString() ) )
                 {
                     return 1;
                 }
                 // Updated only after the printer accepted the write.
-                mLogFlag = zLogFlag;
+                mLogFlag = newLogFlag;
             }
             catch
             {
@@ -353,11 +353,11 @@ namespace SPDLogTool.ViewModel
             //------------------------------------------------------------------------------
             // Generation of CTL file for specific connection.
             //------------------------------------------------------------------------------
-            string uiLogpath = mUiLogOuputPath;
+            string uiLogpath = mUiLogOutputPath;
 
             // Special procedure
-            // Since "% SpdAppData%" can not be set with PrinterProperty of registry, it is held as a character string.
-            // If set "% SpdAppData%", USERPROFILE is the path set in logman.
+            // Since "%SPDAPPDATA%" can not be set with PrinterProperty of registry, it is held as a character string.
+            // If set "%SPDAPPDATA%", USERPROFILE is the path set in logman.
             if (uiLogpath == "%SPDAPPDATA%")
             {
                 // The literal %SPDAPPDATA% is stored on the printer as is and is expanded only
@@ -406,7 +406,7 @@ namespace SPDLogTool.ViewModel
             // -ets acts on the live event trace session, -pf names the provider file with its
             // per-line level mask, and -o is the .etl output. The session name SybeNo must match
             // the one FinishLog stops. The paths are quoted so that folders with spaces work.
-            string option = @"-ets start SybeNo -pf " + @"""" + ctlFilePath + @"""" + " -o " + @"""" + uiLogpath + @"\" + mUiLogOuputFileName + @"""";
+            string option = @"-ets start SybeNo -pf " + @"""" + ctlFilePath + @"""" + " -o " + @"""" + uiLogpath + @"\" + mUiLogOutputFileName + @"""";
             string strRes = "";
 
             int iProcRes = StartProcess( appPath, option, 0, ref strRes );
@@ -552,9 +552,9 @@ namespace SPDLogTool.ViewModel
             {
                 string[] check = { "*", "?", "\"", "<", ">", "|" };
 
-                foreach (string zCheck in check)
+                foreach (string invalidChar in check)
                 {
-                    if (checkPath.IndexOf(zCheck) >= 0)
+                    if (checkPath.IndexOf(invalidChar) >= 0)
                     {
                         return false;
                     }
@@ -563,7 +563,7 @@ namespace SPDLogTool.ViewModel
             return true;
         }
 
-        #region // Prpperty methods.
+        #region // Property methods.
 
         //-------------------------------------------------------------------------
         // Control the enable/disable of all contents.
@@ -759,24 +759,24 @@ namespace SPDLogTool.ViewModel
         {
             get
             {
-                return mUiLogOuputPath;
+                return mUiLogOutputPath;
             }
 
             set
             {
                 // Not validated here; emptiness and existence are checked when Start is pressed.
-                mUiLogOuputPath = value;
+                mUiLogOutputPath = value;
                 this.OnPropertyChanged( "LogOutputPathContent" );
             }
         }
 
         /// <summary>
-        /// LogPathBroben Click
+        /// Browse button click
         /// </summary>
         public ICommand LogOutputPathBrowseButtonCommand { get; private set; }
 
         /// <summary>
-        /// LogPathBroben OnClick
+        /// Browse button OnClick
         /// </summary>
         private void OnLogOutputPathBrowseButton()
         {
@@ -786,7 +786,7 @@ namespace SPDLogTool.ViewModel
             // passing unless the folder is removed later.
             dlg.ShowNewFolderButton = false;
             dlg.RootFolder = System.Environment.SpecialFolder.MyComputer;
-            dlg.SelectedPath = mUiLogOuputPath;
+            dlg.SelectedPath = mUiLogOutputPath;
 
             // Cancel leaves the current path unchanged.
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -803,13 +803,13 @@ namespace SPDLogTool.ViewModel
         {
             get
             {
-                return mUiLogOuputFileName;
+                return mUiLogOutputFileName;
             }
 
             set
             {
                 // Checked for forbidden characters only when Start is pressed.
-                mUiLogOuputFileName = value;
+                mUiLogOutputFileName = value;
                 this.OnPropertyChanged( "LogFileNameContent" );
             }
         }
@@ -822,7 +822,7 @@ namespace SPDLogTool.ViewModel
         /// <summary>
         /// Start button OnClick
         /// </summary>
-        private void OnLogStartButtonButton()
+        private void OnLogStartButton()
         {
             // State transitions
             StatusContent = StatusString.LOADING;
@@ -841,7 +841,7 @@ namespace SPDLogTool.ViewModel
             System.Windows.Forms.Application.DoEvents();
 
             // Log output path check
-            if ( mUiLogOuputPath == "" )
+            if ( mUiLogOutputPath == "" )
             {
                 System.Windows.Forms.MessageBox.Show("Log Output Path is not configured.\r\nPlease set the Log Output Path.",
                                                      "SPDLogTool", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -850,14 +850,14 @@ namespace SPDLogTool.ViewModel
                 StatusContent = StatusString.STANDBY;
             }
             // File existence checking; the %SPDAPPDATA% placeholder is expanded only in StartLog.
-            else if (mUiLogOuputPath != "%SPDAPPDATA%" && !Directory.Exists(mUiLogOuputPath))
+            else if (mUiLogOutputPath != "%SPDAPPDATA%" && !Directory.Exists(mUiLogOutputPath))
             {
                 System.Windows.Forms.MessageBox.Show("Log Output Path is not found.\r\nPlease confirm the Log Output Path.", "SPDLogTool",
                                                      System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 StatusContent = StatusString.STANDBY;
             }
             // Check the validity string
-            else if (!CheckInvalidString(mUiLogOuputFileName))
+            else if (!CheckInvalidString(mUiLogOutputFileName))
             {
                 System.Windows.Forms.MessageBox.Show("Invalid file name is specified.\r\nPlease check if the file name contain the following characters that can not used in the file path: \r\n*, ?, \\, <, >, |",
                                                      "SPDLogTool", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -914,7 +914,7 @@ namespace SPDLogTool.ViewModel
         /// <summary>
         /// End button OnClick
         /// </summary>
-        private void OnLogEndButtonButton()
+        private void OnLogEndButton()
         {
             // Execute log collection end command
             FinishLog();
