@@ -136,12 +136,12 @@ namespace SPDLogTool.ViewModel
             // stored on the printer is not read here.
             mLogFlag            = logFlag;
             mUiLogOutputFileName = "sybeno.etl";
-            mbIsLogFatal        = ( (logFlag & LogLevelFlag.FATAL   ) > 0 ) ? true : false;
-            mbIsLogError        = ( (logFlag & LogLevelFlag.ERROR   ) > 0 ) ? true : false;
-            mbIsLogWarning      = ( (logFlag & LogLevelFlag.WARNING ) > 0 ) ? true : false;
-            mbIsLogInfo         = ( (logFlag & LogLevelFlag.INFO    ) > 0 ) ? true : false;
-            mbIsLogTrace        = ( (logFlag & LogLevelFlag.TRACE   ) > 0 ) ? true : false;
-            mbIsLogDebug        = ( (logFlag & LogLevelFlag.DEBUG   ) > 0 ) ? true : false;
+            mbIsLogFatal        = (logFlag & LogLevelFlag.FATAL   ) > 0;
+            mbIsLogError        = (logFlag & LogLevelFlag.ERROR   ) > 0;
+            mbIsLogWarning      = (logFlag & LogLevelFlag.WARNING ) > 0;
+            mbIsLogInfo         = (logFlag & LogLevelFlag.INFO    ) > 0;
+            mbIsLogTrace        = (logFlag & LogLevelFlag.TRACE   ) > 0;
+            mbIsLogDebug        = (logFlag & LogLevelFlag.DEBUG   ) > 0;
 
             return true;
         }
@@ -241,11 +241,6 @@ namespace SPDLogTool.ViewModel
             }
 
             proc.Close();
-
-            if( iRtn == 0 )
-            {
-                return 0;
-            }
 
             return iRtn;
         }
@@ -420,7 +415,7 @@ namespace SPDLogTool.ViewModel
             }
             else
             {
-                System.Windows.Forms.MessageBox.Show( string.Format( "Failed to output log.({0})", iProcRes.ToString() ),
+                System.Windows.Forms.MessageBox.Show( string.Format( "Failed to output log.({0})", iProcRes ),
                       "SPDLogTool", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
 
